@@ -216,9 +216,10 @@ namespace Slogan.View
 
         private void NewFiletransWindow_Closing(object sender, CancelEventArgs e)
         {
-            // Any close before the file reaches TotalSize counts as a cancel, including the error
-            // path and the 3-second auto-close; only the full-size close skips it.
-            if (CurrentSize < TotalSize)
+            // Any close before the file reaches TotalSize counts as a cancel, including the
+            // 3-second auto-close; the full-size close skips it, and so does a close after a
+            // failure, which is only an acknowledgement.
+            if (CurrentSize < TotalSize && !IsFailed)
             {
                 SetCancel();
             }
