@@ -16,7 +16,7 @@ namespace Commonlib
         {
             if (string.IsNullOrEmpty(LanguageMethod.CurrentLanPath))
             {
-                string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Language", SystemInfoes.GetCurrentLanguageForPic() + ".ini");
+                string path = SystemInfoes.GetLanguagePackPath(SystemInfoes.GetCurrentLanguageForPic());
                 languageTexts = ReadSection(path, AppConfigDefined.LanguageSection);
                 LanguageMethod.CurrentLanPath = path;
             }

@@ -19,11 +19,19 @@ namespace Commonlib
         /// </summary>
         public static string GetCurrentLanguageForPic()
         {
-            if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Language", CurrentLanguageName + ".ini")))
+            if (File.Exists(GetLanguagePackPath(CurrentLanguageName)))
             {
                 return CurrentLanguageName;
             }
             return "en-US";
+        }
+
+        /// <summary>
+        /// 语言包路径：程序目录下 Language\语言名.ini
+        /// </summary>
+        internal static string GetLanguagePackPath(string languageName)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Language", languageName + ".ini");
         }
     }
 }
