@@ -36,30 +36,21 @@ namespace Commonlib.Tests
         }
 
         [Fact]
-        public void Decrypt2ReadsCfbCiphertextAndGivesEmptyForTextThatIsNotBase64()
+        public void Decrypt2ReadsEncrypt2AtItsLengthAndGivesEmptyForTextThatIsNotBase64()
         {
-            string text = "0123456789abcdefFEDCBA9876543210";
-            byte[] cipher;
-            using (Aes aes = new AesCryptoServiceProvider { Key = Key, IV = Iv, Mode = CipherMode.CFB, Padding = PaddingMode.None })
-            {
-                byte[] plain = Encoding.UTF8.GetBytes(text);
-                cipher = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
-            }
+            string text = "{\"language\":\"zh-CN\"} 文件";
+            byte[] cipher = EncryptionMethod.Encrypt2(Encoding.UTF8.GetBytes(text), Key, Iv);
 
             Assert.Equal(text, EncryptionMethod.Decrypt2(Key, Iv, Convert.ToBase64String(cipher)));
             Assert.Equal("", EncryptionMethod.Decrypt2(Key, Iv, "not base64 %%"));
         }
 
         [Fact]
-        public void DecryptOfEncryptKeepsThePaddingBytes()
+        public void DecryptOfEncryptGivesTheDataBack()
         {
             byte[] plain = Encoding.ASCII.GetBytes("hello");
 
-            byte[] result = EncryptionMethod.Decrypt(EncryptionMethod.Encrypt(plain, Key, Iv), Key, Iv);
-
-            Assert.Equal(16, result.Length);
-            Assert.Equal(plain, result.Take(5).ToArray());
-            Assert.All(result.Skip(5), b => Assert.Equal(11, b));
+            Assert.Equal(plain, EncryptionMethod.Decrypt(EncryptionMethod.Encrypt(plain, Key, Iv), Key, Iv));
         }
 
         [Fact]
@@ -73,7 +64,7 @@ namespace Commonlib.Tests
     public class RsaTests
     {
         [Fact]
-        public void XmlKeysEncryptWithOaepAndDecryptPkcs1()
+        public void XmlKeysEncryptAndDecryptWithOaep()
         {
             RSAKey key = EncryptionMethod.CreateRSAKey();
             Assert.DoesNotContain("<D>", key.PublicKey);
@@ -82,11 +73,7 @@ namespace Commonlib.Tests
 
             byte[] oaep = EncryptionMethod.RSAEncrypt("secret", key.PublicKey);
             Assert.Equal("secret", Encoding.UTF8.GetString(rsa.Decrypt(oaep, true)));
-
-            RSACryptoServiceProvider pub = new RSACryptoServiceProvider();
-            pub.FromXmlString(key.PublicKey);
-            byte[] pkcs1 = pub.Encrypt(Encoding.UTF8.GetBytes("text"), false);
-            Assert.Equal("text", Encoding.UTF8.GetString(EncryptionMethod.RSADecrypt(pkcs1, key.PrivateKey)));
+            Assert.Equal("secret", Encoding.UTF8.GetString(EncryptionMethod.RSADecrypt(oaep, key.PrivateKey)));
         }
 
         private static string PublicKeyOf(RSACryptoServiceProvider rsa)

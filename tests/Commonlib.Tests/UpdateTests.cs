@@ -7,6 +7,8 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using CybeTo;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 using Stubs;
 using Xunit;
 
@@ -62,7 +64,11 @@ namespace Commonlib.Tests
         [Fact]
         public void HttpHelpersReturnTheServersText()
         {
-            Assert.Equal("first line\nsecond line", HttpRequestCommonF.HttpRequestByGet(url + "notes.txt"));
+            // Each GET must give its connection back, or the third waits for a free one.
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Equal("first line\nsecond line", HttpRequestCommonF.HttpRequestByGet(url + "notes.txt"));
+            }
             Assert.Equal("first line\nsecond line", HttpRequestCommonF.GetPageContent(url + "notes.txt", new CookieContainer(), 5000, null, "en-US"));
             Assert.StartsWith("{\"code\":\"500\"", HttpRequestCommonF.HttpRequestByPost(url, "{}"));
             Assert.Equal("", HttpRequestCommonF.HttpRequestByPost("http://127.0.0.1:" + ServerFixture.FreePort() + "/", "{}"));
@@ -114,6 +120,27 @@ namespace Commonlib.Tests
                 UpdateCheckHelper.PublicKey = other.Server.PublicKey;
             }
             Assert.Equal(-2, Check(url).Item1);
+        }
+
+        [Fact]
+        public void CheckInfoExistWithTheNewProtocolEncryptsTheKeyForPublicKeyNew()
+        {
+            RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(2048);
+            UpdateCheckHelper.PublicKeyNew = Convert.ToBase64String(SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(DotNetUtilities.GetRsaPublicKey(rsa)).GetDerEncoded());
+            string listenUrl = "http://127.0.0.1:" + ServerFixture.FreePort() + "/";
+            string body;
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add(listenUrl);
+                listener.Start();
+                UpdateCheckHelper.CheckInfoExist(listenUrl, new Version(1, 0), null, "", false);
+                HttpListenerContext context = listener.GetContext();
+                body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                context.Response.Close();
+            }
+
+            byte[] aesKey = Convert.FromBase64String(JsonHelper.DeserializeJsonToObject<ReqData>(body).aesKey);
+            Assert.Equal(32, Convert.FromBase64String(Encoding.UTF8.GetString(rsa.Decrypt(aesKey, true))).Length);
         }
 
         [Fact]

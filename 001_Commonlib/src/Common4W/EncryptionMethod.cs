@@ -133,6 +133,8 @@ namespace Common4W
 
             //对传入的数据进行解密操作
             byte[] decryBytes = ctTransf.TransformFinalBlock(inputBytesNew, 0, inputBytesNew.Length);
+            ctTransf.Dispose();
+            myRijndael.Dispose();
             //返回由真实的输入字节数控制的字节数组
 
             byte[] result = decryBytes.Take(realInputNum).ToArray();
@@ -153,10 +155,11 @@ namespace Common4W
             {
 
 
-                AesCryptoServiceProvider aes = new AesCryptoServiceProvider
+                RijndaelManaged aes = new RijndaelManaged
                 {
                     Key = key,
                     Mode = CipherMode.CFB,
+                    FeedbackSize = 128,
                     IV = iv
                 };
                 aes.Padding = PaddingMode.None;
@@ -185,7 +188,7 @@ namespace Common4W
                 byte[] resultArray = ictore.TransformFinalBlock(inputBytesNew, 0, inputBytesNew.Length);
                 string a = Convert.ToBase64String(resultArray);
 
-                return Encoding.UTF8.GetString(resultArray);
+                return Encoding.UTF8.GetString(resultArray, 0, toDecryptArray.Length);
             }
             catch (Exception)
             {
@@ -204,7 +207,7 @@ namespace Common4W
         {
             if (hexString.Length % 2 != 0)
             {
-                hexString += " ";
+                hexString += "0";
             }
             byte[] returnBytes = new byte[hexString.Length / 2];
             for (int i = 0; i < returnBytes.Length; i++)
@@ -242,7 +245,7 @@ namespace Common4W
         }
 
         /// <summary>
-        /// AES解密内存流数据，不做填充
+        /// AES解密内存流数据，去掉 Encrypt 加上的 PKCS7 填充
         /// </summary>
         public static byte[] Decrypt(byte[] input, byte[] key, byte[] iv)
         {
@@ -274,7 +277,7 @@ namespace Common4W
                     aesProvider.Key = key;
                     aesProvider.IV = iv;
 
-                    aesProvider.Padding = PaddingMode.None; //不做填充
+                    aesProvider.Padding = PaddingMode.PKCS7; //与 Encrypt 相同的填充
 
                     var transform = aesProvider.CreateDecryptor(aesProvider.Key, aesProvider.IV);
                     using (var memStream = new MemoryStream())
@@ -321,7 +324,7 @@ namespace Common4W
             RSACryptoServiceProvider RSA = new RSACryptoServiceProvider();
             RSA.FromXmlString(key);
             //若参数为true. 则早期的 Windows OAEP 填充时会用到其中的SHA1哈希算法
-            decryptedbytes = RSA.Decrypt(ciphertext, false);
+            decryptedbytes = RSA.Decrypt(ciphertext, true);
             return decryptedbytes;
         }
 

@@ -58,6 +58,8 @@ namespace Commonlib
                         // Before the image loads, this stream also writes a JPEG copy to Qcode.jpg
                         // in the temp folder, so any exception there makes the method return null.
                         GenerateImage(Image.StreamSource);
+                        // The copy reads the stream, so the image is loaded from its start again.
+                        Image.StreamSource.Position = 0;
                         Image.EndInit();
                         // Once frozen, the image can be shared across threads but can no longer be
                         // changed.

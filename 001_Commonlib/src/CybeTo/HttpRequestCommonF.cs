@@ -74,10 +74,13 @@ namespace CybeTo
             HttpWebRequest Request = (HttpWebRequest)WebRequest.Create(url);
             Request.Method = "get";
             Request.ContentType = "application/Text/xml";
-            HttpWebResponse Response = (HttpWebResponse)Request.GetResponse();
-            StreamReader sr = new StreamReader(Response.GetResponseStream(), Encoding.UTF8);
-
-            return sr.ReadToEnd().Trim();
+            using (HttpWebResponse Response = (HttpWebResponse)Request.GetResponse())
+            {
+                using (StreamReader sr = new StreamReader(Response.GetResponseStream(), Encoding.UTF8))
+                {
+                    return sr.ReadToEnd().Trim();
+                }
+            }
         }
 
         /// <summary>

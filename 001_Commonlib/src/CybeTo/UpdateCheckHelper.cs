@@ -158,7 +158,7 @@ namespace CybeTo
                     }
                     else
                     {
-                        reqData.aesKey = Commonlib.AESTool.RSAEncryptRSANONEOAEPPadding(PublicKey, encryRanKey);
+                        reqData.aesKey = Commonlib.AESTool.RSAEncryptRSANONEOAEPPadding(PublicKeyNew, encryRanKey);
                     }
                     reqData.data = "";
                     string jsonReq = Commonlib.JsonHelper.SerializeObject(reqData);
