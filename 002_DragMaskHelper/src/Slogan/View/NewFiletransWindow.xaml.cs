@@ -223,12 +223,16 @@ namespace Slogan.View
             {
                 SetCancel();
             }
-            // One try covers every detach, so the first step that throws skips the rest.
+            StopTimer();
+            // The handlers were added to the target's window, which Owner may no longer be (the
+            // auto-close path clears it), so they are removed from that window.
+            Window owner = Window.GetWindow(_placementTarget);
             try
             {
-                (this.Owner as DragMaskHelper.MainWindow).ErrorHandler -= ErrorAct;
-                Owner.IsVisibleChanged -= Owner_IsVisibleChanged;
-                Owner.LocationChanged -= Owner_LocationChanged;
+                if (owner is DragMaskHelper.MainWindow)
+                { (owner as DragMaskHelper.MainWindow).ErrorHandler -= ErrorAct; }
+                owner.IsVisibleChanged -= Owner_IsVisibleChanged;
+                owner.LocationChanged -= Owner_LocationChanged;
                 _placementTarget.SizeChanged -= Owner_LocationChanged;
                 this.Owner = null;
             }
@@ -412,12 +416,13 @@ namespace Slogan.View
             {
                 // Stopping first keeps a repeated call from leaving two timers running.
                 StopTimer();
-                // One immediate read, so CurrentSize is set before the first one-second tick.
-                ATimer_Tick(this, new EventArgs());
                 aTimer = new DispatcherTimer();
                 aTimer.Interval = new TimeSpan(0, 0, 1);
                 aTimer.Tick += new EventHandler(ATimer_Tick);
                 aTimer.Start();
+                // One immediate read, so CurrentSize is set before the first one-second tick; if
+                // the file is already complete, the close it causes stops the timer just started.
+                ATimer_Tick(this, new EventArgs());
             }
             catch { }
         }
