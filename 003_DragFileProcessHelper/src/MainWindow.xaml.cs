@@ -486,15 +486,16 @@ namespace DragFileProcessHelper
             try
             {
                 // Stops any timer left from a previous transfer, so two never run at once. The
-                // direct call shows progress without waiting a second.
+                // direct call shows progress without waiting a second, after the new timer has
+                // started, so a transfer that is already complete stops it.
                 StopTimer();
-
-                ATimer_Tick(this, new EventArgs());
 
                 aTimer = new DispatcherTimer();
                 aTimer.Interval = new TimeSpan(0, 0, 1);
                 aTimer.Tick += new System.EventHandler(ATimer_Tick);
                 aTimer.Start();
+
+                ATimer_Tick(this, new EventArgs());
             }
             catch
             {
@@ -540,8 +541,10 @@ namespace DragFileProcessHelper
                         case "E001":
                             try
                             {
-                                // Clearing isFailed lets closing send a cancel again.
+                                // Clearing isFailed lets closing send a cancel again, and the
+                                // bar loses the grey of a failure.
                                 isFailed = false;
+                                ProValue.ClearValue(ProgressBar.ForegroundProperty);
                                 // arg2 is the Base64 of the UTF-8 path, which passes through the
                                 // ANSI marshalling intact. arg3 is the announced size in bytes; a
                                 // size that does not parse becomes 0, and no polling starts.
