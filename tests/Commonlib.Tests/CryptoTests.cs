@@ -76,7 +76,7 @@ namespace Commonlib.Tests
             Assert.Equal("secret", Encoding.UTF8.GetString(EncryptionMethod.RSADecrypt(oaep, key.PrivateKey)));
         }
 
-        private static string PublicKeyOf(RSACryptoServiceProvider rsa)
+        internal static string PublicKeyOf(RSACryptoServiceProvider rsa)
         {
             var info = SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(DotNetUtilities.GetRsaPublicKey(rsa));
             return Convert.ToBase64String(info.GetDerEncoded());

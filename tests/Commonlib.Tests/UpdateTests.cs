@@ -7,8 +7,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using CybeTo;
-using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
 using Stubs;
 using Xunit;
 
@@ -126,7 +124,7 @@ namespace Commonlib.Tests
         public void CheckInfoExistWithTheNewProtocolEncryptsTheKeyForPublicKeyNew()
         {
             RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(2048);
-            UpdateCheckHelper.PublicKeyNew = Convert.ToBase64String(SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(DotNetUtilities.GetRsaPublicKey(rsa)).GetDerEncoded());
+            UpdateCheckHelper.PublicKeyNew = RsaTests.PublicKeyOf(rsa);
             string listenUrl = "http://127.0.0.1:" + ServerFixture.FreePort() + "/";
             string body;
             using (HttpListener listener = new HttpListener())
