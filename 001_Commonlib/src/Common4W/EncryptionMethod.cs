@@ -108,10 +108,7 @@ namespace Common4W
             //根据输入的字节数组的真实输入长度确定获取的需要解密信息长度（使得其为16的倍数）
             int inputNum = inputBytes.Length;
             int realInputNum = inputNum;//应该输出的字节数
-            int remainder;
-            int times;
-            times = inputNum / 16;
-            remainder = inputNum % 16;
+            int remainder = inputNum % 16;
                  
             if (remainder > 0)
             {
@@ -164,16 +161,13 @@ namespace Common4W
                 };
                 aes.Padding = PaddingMode.None;
 
-                var ictore = aes.CreateDecryptor(key, iv);
+                var decryptor = aes.CreateDecryptor(key, iv);
 
                 byte[] toDecryptArray = Convert.FromBase64String(pToDecrypt);
 
                 //对齐到16的倍数
                 int realInputNum = toDecryptArray.Length;
-                int remainder;
-                int times;
-                times = toDecryptArray.Length / 16;
-                remainder = toDecryptArray.Length % 16;
+                int remainder = toDecryptArray.Length % 16;
 
                 if (remainder > 0)
                 {
@@ -185,8 +179,7 @@ namespace Common4W
                 byte[] inputBytesNew = new byte[realInputNum];
 
                 toDecryptArray.CopyTo(inputBytesNew, 0);
-                byte[] resultArray = ictore.TransformFinalBlock(inputBytesNew, 0, inputBytesNew.Length);
-                string a = Convert.ToBase64String(resultArray);
+                byte[] resultArray = decryptor.TransformFinalBlock(inputBytesNew, 0, inputBytesNew.Length);
 
                 return Encoding.UTF8.GetString(resultArray, 0, toDecryptArray.Length);
             }
@@ -252,10 +245,7 @@ namespace Common4W
 
             int inputNum = input.Length;
             //获得有真实数据的数组长度
-            int remainder;
-            int times;
-            times = inputNum / 16;
-            remainder = inputNum % 16;
+            int remainder = inputNum % 16;
 
             if (remainder > 0)
             {
@@ -311,11 +301,9 @@ namespace Common4W
         public static byte[] RSAEncrypt(string code, string key)
         {
             byte[] DataValueToEncrypt = Encoding.UTF8.GetBytes(code);
-            byte[] xmlstring;
             RSACryptoServiceProvider RSA = new RSACryptoServiceProvider();
             RSA.FromXmlString(key);
-            xmlstring = RSA.Encrypt(DataValueToEncrypt, true);
-            return xmlstring;
+            return RSA.Encrypt(DataValueToEncrypt, true);
         }
 
         public static byte[] RSADecrypt(byte[] ciphertext, string key)
