@@ -29,7 +29,6 @@ namespace Commonlib
         public static string RSAEncrypt2(string publickey, string content)
         {
             //对明文进行RSA公钥加密
-            System.Security.Cryptography.RSACryptoServiceProvider rSAProvider = new System.Security.Cryptography.RSACryptoServiceProvider();
             byte[] key = Convert.FromBase64String(publickey);
 
             var asymmetricKeyParameter = PublicKeyFactory.CreateKey(key);
@@ -48,7 +47,6 @@ namespace Commonlib
         public static string RSAEncryptRSANONEOAEPPadding(string publickey, string content)
         {
             //对明文进行RSA公钥加密
-            var rSAProvider = new System.Security.Cryptography.RSACryptoServiceProvider();
             byte[] publickeybytes = Convert.FromBase64String(publickey);
 
             var asymmetricKeyParameter = PublicKeyFactory.CreateKey(publickeybytes);
@@ -67,8 +65,8 @@ namespace Commonlib
             byte[] d = Convert.FromBase64String(publickey);
             int ModulusLenth = 128;
             int ExponentLenth = 3;
-            byte[] Modulus = new byte[128];
-            byte[] Exponent = new byte[3];
+            byte[] Modulus = new byte[ModulusLenth];
+            byte[] Exponent = new byte[ExponentLenth];
             for (int i = 0; i < ModulusLenth; i++)
             {
                 Modulus[i] = d[29 + i];
@@ -88,9 +86,8 @@ namespace Commonlib
             cip.Init(false, RsaParameters);
             byte[] cc = Convert.FromBase64String(content);
             cc = cip.ProcessBlock(cc, 0, cc.Length);
-            string ss = System.Text.Encoding.UTF8.GetString(cc, 0, cc.Length);
 
-            return ss;
+            return System.Text.Encoding.UTF8.GetString(cc, 0, cc.Length);
         }
 
         /// <summary>
