@@ -84,15 +84,7 @@ namespace Commonlib
         /// <returns></returns>
         public static BitmapImage GetImageFromFile(string txt)
         {
-            //----讀取temp目錄    
-            string tempDir = "";
-            tempDir = Environment.GetEnvironmentVariable("TEMP");
-            string tempFileName = "";
-            tempFileName = tempDir + "\\Qcode.jpg";
-            
-            BitmapImage Image = null;
-            Image = GetImage(txt);
-            return Image;
+            return GetImage(txt);
 
         }
 
@@ -100,25 +92,22 @@ namespace Commonlib
 
         {
 
-            RenderTargetBitmap rtb = new RenderTargetBitmap(100, 100, 96, 96, PixelFormats.Pbgra32);
             JpegBitmapEncoder jpegEncoder = new JpegBitmapEncoder();
             jpegEncoder.Frames.Add(BitmapFrame.Create(destStream));
 
 
             //----讀取temp目錄    
-            string tempDir = "";
-            tempDir = Environment.GetEnvironmentVariable("TEMP");
-            string tempFileName = "";
-            tempFileName = tempDir + "\\Qcode.jpg";
+            string tempDir = Environment.GetEnvironmentVariable("TEMP");
+            string tempFileName = tempDir + "\\Qcode.jpg";
 
             // The old file is removed first so the new JPEG is written into an empty file.
-            if (System.IO.File.Exists(@tempFileName))
+            if (System.IO.File.Exists(tempFileName))
             {
-                System.IO.File.Delete(@tempFileName);
+                System.IO.File.Delete(tempFileName);
             }
-            if (!System.IO.File.Exists(@tempFileName))
+            if (!System.IO.File.Exists(tempFileName))
             {
-                using (var fileStream = new System.IO.FileStream(@tempFileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite))
+                using (var fileStream = new System.IO.FileStream(tempFileName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite))
                 {
                     jpegEncoder.Save(fileStream);
                 }
