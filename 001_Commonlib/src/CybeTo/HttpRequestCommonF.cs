@@ -69,9 +69,7 @@ namespace CybeTo
         /// <returns>返回的第三方信息</returns>
         public static string HttpRequestByGet(String strUrl)
         {
-            string url = strUrl;
-
-            HttpWebRequest Request = (HttpWebRequest)WebRequest.Create(url);
+            HttpWebRequest Request = (HttpWebRequest)WebRequest.Create(strUrl);
             Request.Method = "get";
             Request.ContentType = "application/Text/xml";
             using (HttpWebResponse Response = (HttpWebResponse)Request.GetResponse())
@@ -91,9 +89,7 @@ namespace CybeTo
         /// <returns>返回的第三方信息</returns>
         public static string HttpRequestByPost(String strUrl, String strParameter)
         {
-            string url = strUrl;
-
-            HttpWebRequest Request = (HttpWebRequest)WebRequest.Create(url);
+            HttpWebRequest Request = (HttpWebRequest)WebRequest.Create(strUrl);
             Request.Method = "post";
             Request.ContentType = "application/json; charset=utf-8";
             byte[] bytes = Encoding.UTF8.GetBytes(strParameter);
@@ -130,9 +126,7 @@ namespace CybeTo
         /// <returns>返回的第三方信息</returns>
         public static string HttpRequestByPost(String strUrl, String strParameter,Hashtable headers)
         {
-            string url = strUrl;
-
-            HttpWebRequest Request = (HttpWebRequest)WebRequest.Create(url);
+            HttpWebRequest Request = (HttpWebRequest)WebRequest.Create(strUrl);
             Request.Method = "post";
             Request.ContentType = "application/json; charset=utf-8";
             byte[] bytes = Encoding.UTF8.GetBytes(strParameter);

@@ -24,8 +24,8 @@ namespace CybeTo
         public static string Test()
         {
             System.Security.Cryptography.RSACryptoServiceProvider RSA = new System.Security.Cryptography.RSACryptoServiceProvider();
-            string publicKey = RSA.ToXmlString(true);
-            string privateKey = RSA.ToXmlString(false);
+            string privateKey = RSA.ToXmlString(true);
+            string publicKey = RSA.ToXmlString(false);
             return "";
         }
 
@@ -244,7 +244,7 @@ namespace CybeTo
                             {
                                 long totalDownloadedByte = 0;
                                 byte[] by = new byte[1024];
-                                int osize = stream.Read(by, 0, (int)by.Length);
+                                int osize = stream.Read(by, 0, by.Length);
                                 while (osize > 0)
                                 {
                                     totalDownloadedByte = osize + totalDownloadedByte;
@@ -253,7 +253,7 @@ namespace CybeTo
 
                                     fs.Write(by, 0, osize);
 
-                                    osize = stream.Read(by, 0, (int)by.Length);
+                                    osize = stream.Read(by, 0, by.Length);
                                 }
                             }
                             catch (Exception)
