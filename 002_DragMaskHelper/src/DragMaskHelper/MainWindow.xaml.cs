@@ -48,7 +48,7 @@ namespace DragMaskHelper
                 if (msg == 74)
                 {
                     COPYDATASTRUCT copyData = (COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(COPYDATASTRUCT));
-                    MessageArgs messageArgs = XmlHelper.Deserialze<MessageArgs>(copyData.lpdata) as MessageArgs;
+                    MessageArgs messageArgs = XmlHelper.Deserialze<MessageArgs>(copyData.lpdata);
 
                     switch (messageArgs.arg1)
                     {

@@ -125,14 +125,14 @@ namespace Slogan.View
         private DispatcherTimer aTimer;
         private DragMaskHelper.HideWindowForTaskBar hideWindow = new DragMaskHelper.HideWindowForTaskBar();
         private bool IsFailed = false;
-        public NewFiletransWindow(FrameworkElement placementTarget, string tile, string whichone, long fileSize, bool AutoClose = true)
+        public NewFiletransWindow(FrameworkElement placementTarget, string filePath, string whichone, long fileSize, bool AutoClose = true)
         {
             InitializeComponent();
-            string filename = System.IO.Path.GetFileName(tile);
+            string filename = System.IO.Path.GetFileName(filePath);
             TotalSize = fileSize;
             Tile = LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_SEND") + "...";
             Filetran = whichone;
-            FilePath = tile;
+            FilePath = filePath;
             Filenames = filename;
             _AutoClose = AutoClose;
 
@@ -181,7 +181,7 @@ namespace Slogan.View
                 Window ownerwindow = sender as Window;
                 // This handler stays subscribed until closing, so each time the owner turns
                 // visible again the overlay is shown and another 3-second auto-close starts.
-                if ((sender as Window).IsVisible)
+                if (ownerwindow.IsVisible)
                 {
                     this.Owner = ownerwindow;
                     OnSizeLocationChanged();
@@ -313,29 +313,28 @@ namespace Slogan.View
         {
             try
             {
-                Point brush1Point = new Point(0, 0), brush2Point = new Point(0, 0);
                 // The target's origin relative to the owner, in device-independent units.
-                brush1Point = _placementTarget.TranslatePoint(new Point(), this.Owner);
+                Point targetOrigin = _placementTarget.TranslatePoint(new Point(), this.Owner);
                 // This holds the target's size, not a position; TransformToDevice only scales, so
                 // a size converts correctly too.
-                brush2Point = new Point(_placementTarget.ActualWidth, _placementTarget.ActualHeight);
+                Point targetSize = new Point(_placementTarget.ActualWidth, _placementTarget.ActualHeight);
                 this.Width = _placementTarget.ActualWidth;
                 HwndSource source = (HwndSource)PresentationSource.FromVisual(this.Owner);
                 System.Windows.Media.CompositionTarget target = source.CompositionTarget;
                 // Converts to physical pixels: at 150% scaling, origin (10,20) becomes (15,30) and
                 // size 200x40 becomes 300x60.
-                brush1Point = target.TransformToDevice.Transform(brush1Point);
-                brush2Point = target.TransformToDevice.Transform(brush2Point);
+                targetOrigin = target.TransformToDevice.Transform(targetOrigin);
+                targetSize = target.TransformToDevice.Transform(targetSize);
 
-                Win32.POINT point1 = new Win32.POINT(brush1Point);
+                Win32.POINT point1 = new Win32.POINT(targetOrigin);
                 // Client pixels of the owner become screen pixels.
                 Win32.ClientToScreen(source.Handle, ref point1);
                 this.Left = point1.X * dpi;
                 this.Top = point1.Y * dpi;
-                Win32.POINT point2 = new Win32.POINT(brush2Point);
+                Win32.POINT point2 = new Win32.POINT(targetSize);
                 // MoveWindow works in physical pixels and overrides the Left/Top just set, so the
                 // overlay covers the target's exact pixel bounds.
-                Win32.MoveWindow(((HwndSource)PresentationSource.FromVisual(this)).Handle, Convert.ToInt32(point1.X), Convert.ToInt32(point1.Y), point2.X, point2.Y, true);
+                Win32.MoveWindow(((HwndSource)PresentationSource.FromVisual(this)).Handle, point1.X, point1.Y, point2.X, point2.Y, true);
             }
             catch { }
         }
@@ -343,7 +342,7 @@ namespace Slogan.View
         #endregion
 
 
-        private void jld_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void ProValue_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // Value is coerced to the bar's Maximum, so a file that grows past TotalSize still
             // arrives here equal to it.
