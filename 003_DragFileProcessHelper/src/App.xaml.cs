@@ -17,13 +17,13 @@ namespace DragFileProcessHelper
         {
             if(e.Args.Length>=2 )
             {
-                var arrType = e.Args[0];
-                var arrParam = e.Args[1];
+                var argName = e.Args[0];
+                var argValue = e.Args[1];
 
-                switch (arrType)
+                switch (argName)
                 {
                     case "/lan":
-                        Commonlib.SystemInfoes.CurrentLanguageName = arrParam;
+                        Commonlib.SystemInfoes.CurrentLanguageName = argValue;
                         Commonlib.LanguageMethod.CurrentLanPath = "";//强制更新
                         break;
                     default:
