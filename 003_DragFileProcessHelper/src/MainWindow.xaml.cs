@@ -189,16 +189,16 @@ namespace DragFileProcessHelper
         /// </summary>
         bool isFailed = false;
 
-        long LFilesSpeed = 0;
+        long fileLength = 0;
 
         /// <summary>
-        /// These are format strings: dd takes the whole percent at {0}, and ddt takes the file
-        /// name. InitView reloads both after a language change.
+        /// These are format strings: topInfoFormat takes the whole percent at {0}, and
+        /// midInfoFormat takes the file name. InitView reloads both after a language change.
         /// </summary>
-        string dd = LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_TOP");
-        string ddt = LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_MID");
+        string topInfoFormat = LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_TOP");
+        string midInfoFormat = LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_MID");
 
-        long beforeFilesSpeed = 0;
+        long lastFileLength = 0;
 
         long totalSize = 0;
 
@@ -254,21 +254,21 @@ namespace DragFileProcessHelper
             // This runs for every E001 and every language change, so all texts restart at zero in
             // the current language. The file name stays blank until the first tick fills it in.
             TopConInfo = "0";
-            SendFilesInfo = GetText(0);
+            SendFilesInfo = GetSizeText(0);
             TopConInfoDes = string.Format(LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_TOP"), TopConInfo);
             MidConInfoDes = string.Format(LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_MID"), "");
             CanalInfo = LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_CANAL");
             TitleInfo = " " + LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_SEND") + " ";
 
-            dd = LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_TOP");
-            ddt = LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_MID");
+            topInfoFormat = LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_TOP");
+            midInfoFormat = LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_MID");
         }
 
         /// <summary>
         /// Turns a byte count into readable text. For example, 1,500,000 gives "1.4 MB" and
         /// 1,048,576,000 gives "0.98 GB". Values from 1000 to 1023 bytes show as "1 KB".
         /// </summary>
-        private string GetText(long size)
+        private string GetSizeText(long size)
         {
             if (size < 1000)
                 return string.Format("{0} B", size.ToString("0"));
@@ -331,7 +331,7 @@ namespace DragFileProcessHelper
                     string file = tmpDir + "\\cancle.tag";
                     if (!File.Exists(file))
                     {
-                        using (File.Create(file)) { };
+                        using (File.Create(file)) { }
                         // The marker is scheduled for deletion at the next restart, so it cannot
                         // outlive a reboot.
                         MoveFileEx(file, null, 0x00000004);
@@ -437,7 +437,7 @@ namespace DragFileProcessHelper
                     string file = tmpDir + "\\cancle.tag";
                     if (!File.Exists(file))
                     {
-                        using (File.Create(file)) { };
+                        using (File.Create(file)) { }
                         MoveFileEx(file, null, 0x00000004);
                     }
                 }
@@ -530,9 +530,8 @@ namespace DragFileProcessHelper
                     // lpdata is marshalled as a null-terminated ANSI string, and cbData is not
                     // read. Anything that fails to parse lands in the outer catch, and the message
                     // is dropped.
-                    COPYDATASTRUCT object1 = (COPYDATASTRUCT)System.Runtime.InteropServices.Marshal.PtrToStructure(lParam, typeof(COPYDATASTRUCT));
-                    string strData = object1.lpdata;//strData就是参数    
-                    MessageArgs messageArgs = XmlHelper.Deserialze<MessageArgs>(strData) as MessageArgs;
+                    COPYDATASTRUCT copyData = (COPYDATASTRUCT)System.Runtime.InteropServices.Marshal.PtrToStructure(lParam, typeof(COPYDATASTRUCT));
+                    MessageArgs messageArgs = XmlHelper.Deserialze<MessageArgs>(copyData.lpdata);
 
                     var commandType = messageArgs.arg1;
 
@@ -602,11 +601,11 @@ namespace DragFileProcessHelper
 
                 if (ShowType == 1)
                 {
-                    dd = LANBETECMethod.GetLanguageText("SAVE_FILE_FROM_PHONE_TITILE");
+                    topInfoFormat = LANBETECMethod.GetLanguageText("SAVE_FILE_FROM_PHONE_TITILE");
                 }
                 else if (ShowType == 0)
                 {
-                    dd = LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_TOP");
+                    topInfoFormat = LANBETECMethod.GetLanguageText("FILE_TRANS_WIN_TOP");
                 }
 
                 TopConInfoDesOpen = LANBETECMethod.GetLanguageText("COPY_FILE_FROM_PHONE_TITLE");
@@ -659,26 +658,26 @@ namespace DragFileProcessHelper
                         // Length throws while the file does not yet exist. The catch then skips
                         // this tick's figures, but the window stays shown.
                         FileInfo fileInfo = new FileInfo(filePath);
-                        LFilesSpeed = fileInfo.Length;
-                        MidConInfoDes = string.Format(ddt, fileInfo.Name);
+                        fileLength = fileInfo.Length;
+                        MidConInfoDes = string.Format(midInfoFormat, fileInfo.Name);
 
-                        Console.WriteLine("currentfile size:" + LFilesSpeed);
+                        Console.WriteLine("currentfile size:" + fileLength);
 
                         // A shrinking file means a new write at the same path, so the baseline
                         // restarts.
-                        if (LFilesSpeed < beforeFilesSpeed)
+                        if (fileLength < lastFileLength)
                         {
-                            beforeFilesSpeed = 0;
+                            lastFileLength = 0;
                             totalTime = 1;
                         }
 
                         // For example, 10,000,000 bytes followed by 12,097,152 bytes gives
                         // 2,097,152, shown as "2.0 MB /S".
-                        l_speed = LFilesSpeed - beforeFilesSpeed;
+                        l_speed = fileLength - lastFileLength;
                         if (l_speed > 0)
                         {
                             oldSpeed = l_speed;
-                            FilesSpeed = GetText(l_speed) + " /S";
+                            FilesSpeed = GetSizeText(l_speed) + " /S";
                         }
                         else
                         {
@@ -686,31 +685,31 @@ namespace DragFileProcessHelper
                             // yet. Otherwise a random value below the last real speed is shown.
                             // Each stalled tick lowers the ceiling, for example 1000, then
                             // somewhere in 500 to 999, and so on.
-                            if (beforeFilesSpeed == 0)
+                            if (lastFileLength == 0)
                             {
                                 oldSpeed = 0;
                             }
 
                             oldSpeed = GetRandomSpeed(oldSpeed);
 
-                            FilesSpeed = GetText(oldSpeed) + " /S";
+                            FilesSpeed = GetSizeText(oldSpeed) + " /S";
                         }
                         totalTime += 1;
-                        beforeFilesSpeed = LFilesSpeed;
+                        lastFileLength = fileLength;
 
-                        FilesInfo = GetText(totalSize);
-                        SendFilesInfo = GetText(beforeFilesSpeed);
+                        FilesInfo = GetSizeText(totalSize);
+                        SendFilesInfo = GetSizeText(lastFileLength);
                         // For example, 52,428,800 of 104,857,600 gives 50. A file larger than
                         // announced pushes this past 100.
-                        FilestransInfo = (beforeFilesSpeed / (double)totalSize) * 100; ;
+                        FilestransInfo = (lastFileLength / (double)totalSize) * 100;
                         // The value is truncated, so 99.9 shows as "99".
                         TopConInfo = ((int)FilestransInfo).ToString();
-                        TopConInfoDes = string.Format(dd, TopConInfo);
+                        TopConInfoDes = string.Format(topInfoFormat, TopConInfo);
 
                         // Reaching the announced size ends the transfer. The window is hidden
                         // without a cancel marker and reset, so the next transfer is centred
                         // again.
-                        if (beforeFilesSpeed >= totalSize)
+                        if (lastFileLength >= totalSize)
                         {
                             Visibility = Visibility.Hidden;
                             StopTimer();
@@ -753,10 +752,10 @@ namespace DragFileProcessHelper
                     return maxSpeed;
                 }
 
-                Random backC = new Random();
+                Random random = new Random();
 
 
-                return backC.Next(Convert.ToInt32(minSpeed), Convert.ToInt32(maxSpeed));
+                return random.Next(Convert.ToInt32(minSpeed), Convert.ToInt32(maxSpeed));
             }
             catch
             {
