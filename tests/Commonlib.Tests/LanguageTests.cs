@@ -57,7 +57,7 @@ namespace Commonlib.Tests
             StringWriter xml = new StringWriter();
             new XmlSerializer(typeof(MessageArgs)).Serialize(xml, sent);
 
-            MessageArgs got = XmlHelper.Deserialze<MessageArgs>(xml.ToString()) as MessageArgs;
+            MessageArgs got = XmlHelper.Deserialze<MessageArgs>(xml.ToString());
 
             Assert.Equal("E001", got.arg1);
             Assert.Equal(path, Encoding.UTF8.GetString(Convert.FromBase64String(got.arg2)));
